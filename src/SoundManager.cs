@@ -1,0 +1,170 @@
+using UnityEngine;
+using FairyGUI;
+using DG.Tweening;
+
+
+/// <summary>
+/// Music and sound flags are kept in PlayerPrefs as 1 or 0 under "music" and "sound".
+/// </summary>
+public class SoundManager
+{
+
+    private static bool _musicEnable;
+
+    private static GameObject _loopSource;
+
+    public static void Init()
+    {
+        // Only the presence of "music" decides first run, and then both keys are written as on.
+        var playerPref = PlayerPrefs.HasKey("music");
+        if (!playerPref)
+        {
+            PlayerPrefs.SetInt("music", 1);
+            PlayerPrefs.SetInt("sound", 1);
+            _musicEnable = true;
+        }
+        else
+        {
+            _musicEnable = PlayerPrefs.GetInt("music") == 1;
+            var result = PlayerPrefs.GetInt("sound") == 1;
+            if (!result)
+            {
+                Stage.inst.DisableSound();
+            }
+        }
+    }
+
+    public static bool MusicEnable
+    {
+        get
+        {
+            return _musicEnable;
+        }
+        set
+        {
+            _musicEnable = value;
+            if (value)
+            {
+                PlayerPrefs.SetInt("music", 1);
+            }
+            else
+            {
+                PlayerPrefs.SetInt("music", 0);
+
+                // Destroys every object tagged "Sound", including the looping source. The next
+                // looping PlaySound then builds a new one.
+                GameObject[] list = GameObject.FindGameObjectsWithTag("Sound");
+
+
+                foreach (var item in list)
+                {
+                    GameObject.Destroy(item);
+                }
+            }
+        }
+    }
+
+
+    public static bool SoundEnable
+    {
+        get
+        {
+            // Read from PlayerPrefs on each access, while the music flag is cached in a field.
+            return PlayerPrefs.GetInt("sound") == 1;
+        }
+        set
+        {
+            if (value)
+            {
+                PlayerPrefs.SetInt("sound", 1);
+                Stage.inst.EnableSound();
+            }
+            else
+            {
+                PlayerPrefs.SetInt("sound", 0);
+                Stage.inst.DisableSound();
+            }
+        }
+    }
+
+
+
+
+    /// <summary>
+    /// Looping clips count as music, gated by MusicEnable and played on one shared object.
+    /// Non-looping clips are effects gated by SoundEnable. A null clip does nothing.
+    /// </summary>
+    public static void PlaySound(AudioClip clip, bool loop = true, float volume = 1)
+    {
+        if (clip == null)
+        {
+            return;
+        }
+
+        if (loop && MusicEnable == false)
+        {
+            return;
+        }
+        if (!loop && SoundEnable == false)
+        {
+            return;
+        }
+
+        if (loop)
+        {
+            if (!_loopSource)
+            {
+                _loopSource = new GameObject("sound");
+                _loopSource.tag = "Sound";
+                var audioSource = _loopSource.AddComponent<AudioSource>();
+
+                Play(clip, loop, volume, audioSource);
+            }
+            else
+            {
+                var audioSource = _loopSource.GetComponent<AudioSource>();
+                Play(clip, loop, volume, audioSource);
+            }
+        }
+        else
+        {
+            GameObject gameObject = new GameObject("sound");
+            gameObject.tag = "sound";
+            var audioSource = gameObject.AddComponent<AudioSource>();
+            Play(clip, loop, volume, audioSource);
+            // The one-shot object is destroyed after the clip's length in seconds.
+            GameObject.Destroy(gameObject, clip.length);
+        }
+    }
+
+    private static void Play(AudioClip clip, bool loop, float volume, AudioSource audioS)
+    {
+        audioS.clip = clip;
+        audioS.loop = loop;
+        audioS.volume = volume;
+        audioS.Play();
+    }
+
+
+
+    public static void PlayBackGroundMusic(string bundleName)
+    {
+        var clip = Resources.Load<AudioClip>(bundleName);
+        PlaySound(clip);
+    }
+
+    internal static void StopBackGroundMusic()
+    {
+        if (_loopSource)
+        {
+            var audioSource = _loopSource.GetComponent<AudioSource>();
+
+            // Fades to silence over 0.2 s and then drops the clip. The object stays, and Play
+            // resets the volume on the next use.
+            audioSource.DOFade(0f, 0.2f).OnComplete(() =>
+            {
+                audioSource.clip = null;
+            });
+        }
+    }
+}
