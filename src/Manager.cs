@@ -70,9 +70,9 @@ public class Manager : MonoBehaviour
         set
         {
             _score = value;
-            // Level is score / 500, so it is 0 below 500 points. GetNomalFallSpeed then gives 150
-            // + (0 - 1) * 25 = 125.
-            grade = value / 500;
+            // Level starts at 1 and goes up one every 500 points, so 500 points give level 2 and
+            // GetNomalFallSpeed 150 + (2 - 1) * 25 = 175.
+            grade = value / 500 + 1;
             txtMyScore.text = value.ToString();
             txtLevel.text = grade.ToString();
         }

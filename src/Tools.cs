@@ -60,7 +60,7 @@ public static class Tools
     /// </summary>
     public static void CreateFingerAndClickMask(GObject forClick, Action callBack, bool needFinger = true, int rotate = 0)
     {
-        GComponent clickGuider = UIPackage.CreateObject("主界面", "guildfinger").asCom;
+        GComponent clickGuider = UIPackage.CreateObject("Main", "guildfinger").asCom;
         SetComponentFullScreen(clickGuider);
 
         // Declared as null first so the lambda can remove itself.
@@ -89,7 +89,7 @@ public static class Tools
 
         if (needFinger)
         {
-            GObject finger = UIPackage.CreateObject("主界面", "fingerslide");
+            GObject finger = UIPackage.CreateObject("Main", "fingerslide");
             // Centres the finger on the window: window position plus half the window size minus
             // half the finger size.
             finger.xy = window.xy + window.size / 2f - finger.size / 2f;
@@ -114,7 +114,7 @@ public static class Tools
     /// </summary>
     public static GComponent CreateMask(GObject forClick)
     {
-        GComponent clickGuider = UIPackage.CreateObject("主界面", "guildfinger").asCom;
+        GComponent clickGuider = UIPackage.CreateObject("Main", "guildfinger").asCom;
         SetComponentFullScreen(clickGuider);
 
         GRoot.inst.AddChild(clickGuider);
@@ -134,7 +134,7 @@ public static class Tools
     /// </summary>
     public static void CreateFinger(GObject target, bool needAnyWhereClick = true)
     {
-        GObject finger = UIPackage.CreateObject("主界面", "fingerslide");
+        GObject finger = UIPackage.CreateObject("Main", "fingerslide");
         Vector2 temp = target.TransformPoint(Vector2.zero, GRoot.inst);
         finger.xy = temp + target.size / 2f - finger.size / 2f;
         GRoot.inst.AddChild(finger);
