@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: Resources.Load from the Resources folder next to the program, text and audio assets,
 // and AudioSource (which prints what the speaker would play).
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Text;
 
@@ -9,9 +10,21 @@ namespace UnityEngine
     public static class Resources
     {
         static readonly string[] AudioExtensions = { ".wav", ".mp3", ".ogg", ".aif", ".aiff" };
+        // Each asset is read once and the same object handed out again, as Unity does.
+        static readonly Dictionary<(Type, string), Object> _loaded = new Dictionary<(Type, string), Object>();
+
+        public static T Load<T>(string path) where T : Object
+        {
+            Object asset;
+            if (!_loaded.TryGetValue((typeof(T), path ?? ""), out asset) && (asset = Read<T>(path)) != null)
+            {
+                _loaded[(typeof(T), path)] = asset;
+            }
+            return asset as T;
+        }
 
         // The file in path's folder whose name without extension is path's last part; null when none.
-        public static T Load<T>(string path) where T : Object
+        static T Read<T>(string path) where T : Object
         {
             string folder = Path.Combine(AppContext.BaseDirectory, "Resources", Path.GetDirectoryName(path ?? "") ?? "");
             string name = Path.GetFileName(path);
