@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using FairyGUI;
@@ -125,6 +126,16 @@ public abstract class GameTest : IDisposable
             Land(Piece<BlockO>(), x, y);
         }
         Program.Wait(0.5f);
+    }
+
+    // The events a DragGestur on host raises, "h" or "v" each.
+    protected static List<string> DragEvents(GObject host)
+    {
+        var drag = new DragGestur(host);
+        var events = new List<string>();
+        drag.OnHorizontalDragStart.Add(() => events.Add("h"));
+        drag.OnVerticalDragStart.Add(() => events.Add("v"));
+        return events;
     }
 
     protected static string Row(int y)

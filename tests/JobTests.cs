@@ -333,10 +333,7 @@ public class JobTests : GameTest
     public void Job15_DragGesturFiresOnceForADrag()
     {
         var host = new GComponent();
-        var drag = new DragGestur(host);
-        var events = new List<string>();
-        drag.OnHorizontalDragStart.Add(() => events.Add("h"));
-        drag.OnVerticalDragStart.Add(() => events.Add("v"));
+        var events = DragEvents(host);
         Stage.inst.TouchDown(host, new Vector2(100, 100));
         Stage.inst.TouchMove(new Vector2(130, 110));
         Stage.inst.TouchMove(new Vector2(130, 300));

@@ -325,10 +325,7 @@ public class RuleTests : GameTest
     public void DragPicksTheLongerAxisTieHorizontalAfterFivePixels()
     {
         var host = new GComponent();
-        var drag = new DragGestur(host);
-        var events = new List<string>();
-        drag.OnHorizontalDragStart.Add(() => events.Add("h"));
-        drag.OnVerticalDragStart.Add(() => events.Add("v"));
+        var events = DragEvents(host);
         foreach (var (dx, dy) in new[] { (3, -20), (8, 8), (-4, 4), (5, 0) })
         {
             Stage.inst.TouchDown(host, new Vector2(100, 100));
