@@ -102,6 +102,8 @@ public static class Program
         {
             Console.WriteLine("[exception] " + e);
         }
+        // Unity handles input inside a frame, and at that frame's end destroys what the input disposed.
+        Engine.EndFrame();
     }
 
     public static void Wait(float seconds)

@@ -109,10 +109,13 @@ public class JobTests : GameTest
         Assert.Null(Root("Pause"));
         Assert.True(block.FieldPosY > y);
         ClearOutput();
-        Run("click n18", "click btnHome", "wait 0.1");
+        Run("click n18", "click btnHome");
         Assert.Null(M);
         Assert.Equal(new[] { "主界面" }, Array.ConvertAll(GRoot.inst.GetChildren(), c => c.name));
         Assert.Contains("[sound] GameStart plays music", Output);
+        // A start at once after home: the old game is gone at the click's frame end, so the new one gets pieces.
+        Run("click btnStart", "wait 2");
+        Assert.NotNull(Private<Block>("currentBlock"));
     }
 
     [Fact]

@@ -23,7 +23,7 @@ namespace UnityEngine
         internal static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
         internal static double time;
 
-        /// <summary>One frame: Start of new components, Update, coroutines, due destruction, then a pending scene load.</summary>
+        /// <summary>One frame: Start of new components, Update, coroutines, then the frame's end.</summary>
         public static void Step(float deltaTime)
         {
             _frame++;
@@ -68,6 +68,16 @@ namespace UnityEngine
                 }
             }
 
+            EndFrame();
+        }
+
+        /// <summary>
+        /// The end of a frame: due destruction, then a pending scene load. The host calls it after the finger's and the
+        /// keyboard's input too, which in Unity is handled inside a frame, so what that input destroys is gone before
+        /// the next frame's Start.
+        /// </summary>
+        public static void EndFrame()
+        {
             DestroyDue();
 
             if (_sceneToLoad != null)
