@@ -133,15 +133,21 @@ public class Admanager : MonoBehaviour
     /// </summary>
     System.Action<bool> _viewOkCallBack;//广告观看完毕回调
 
+    bool _rewarded;//激励视频看完
+
     /// <summary>
-    /// Any close reports true. This handler gives the callback no other outcome.
+    /// A close reports true only when the video was watched to its reward, false when it was closed before.
     /// </summary>
     private void OnRewardedVideoEvent(string eventName, string msg)
     {
+        if (eventName == admob.AdmobEvent.onRewarded)
+        {
+            _rewarded = true;
+        }
         if (eventName == admob.AdmobEvent.onAdClosed)
         {
             if (_viewOkCallBack != null)
-                _viewOkCallBack(true);
+                _viewOkCallBack(_rewarded);
         }
         Debug.Log("handler onRewardedVideoEvent---" + eventName + "   " + msg);
     }
@@ -172,6 +178,7 @@ public class Admanager : MonoBehaviour
     {
         if (ad.isRewardedVideoReady())
         {
+            _rewarded = false;
             ad.showRewardedVideo();
             _viewOkCallBack = callBack;
         }

@@ -16,6 +16,8 @@ public class Block
 
     private bool drop;
 
+    private Coroutine checkInput;
+
     public Block ()
     {
 
@@ -67,7 +69,9 @@ public class Block
         //试降到底部位置所有色块影子显示
         Manager.manager.MoveShadows (this);
         //协程检测输入
-        Manager.manager.StartCoroutine (CheckInput ());
+        if (checkInput != null)
+            Manager.manager.StopCoroutine (checkInput);
+        checkInput = Manager.manager.StartCoroutine (CheckInput ());
         //协程使色块下降，！！！一定要开启协程
         Manager.manager.StartCoroutine (Fall ());
     }

@@ -57,7 +57,6 @@ public class GameStart :MonoBehaviour{
         }
 
 
-        _window = UIPackage.CreateObject("Main", "主界面").asCom;
         LoadLanguage();
         LoadSound(true);
         _window.GetChild("btnStart").onClick.Add(OnGameStart);
@@ -162,9 +161,13 @@ public class GameStart :MonoBehaviour{
             PlayerPrefs.SetString("lan", _languagePost);
             // Loads strings from a resource named "Text/UI" plus the suffix, for example
             // Text/UI_zh. The strings source must be set before UI objects that use those strings
-            // are created.
+            // are created, so the startup call creates the menu only after it.
             var xml = new FairyGUI.Utils.XML(Resources.Load<TextAsset>("Text/UI" + _languagePost).text);
             UIPackage.SetStringsSource(xml);
+            if (_window == null)
+            {
+                _window = UIPackage.CreateObject("Main", "主界面").asCom;
+            }
             if (_languagePost == "_zh")
             {
                 // Controller index 1 marks Chinese and index 0 marks English on the language

@@ -123,6 +123,8 @@ public class SoundManager
             else
             {
                 var audioSource = _loopSource.GetComponent<AudioSource>();
+                // A fade from StopBackGroundMusic still running would silence and drop the new clip.
+                audioSource.DOKill();
                 Play(clip, loop, volume, audioSource);
             }
         }
@@ -159,8 +161,8 @@ public class SoundManager
         {
             var audioSource = _loopSource.GetComponent<AudioSource>();
 
-            // Fades to silence over 0.2 s and then drops the clip. The object stays, and Play
-            // resets the volume on the next use.
+            // Fades to silence over 0.2 s and then drops the clip. The object stays, and the next
+            // looping PlaySound ends a fade still running and resets the volume.
             audioSource.DOFade(0f, 0.2f).OnComplete(() =>
             {
                 audioSource.clip = null;

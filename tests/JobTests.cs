@@ -180,7 +180,9 @@ public class JobTests : GameTest
         Assert.Equal("_zh", PlayerPrefs.GetString("lan"));
         Assert.StartsWith("移动", Find("帮助窗口/n1").text);
         Assert.Equal(1, Find("btnLan").asCom.GetController("c1").selectedIndex);
-        Run("click btnBack", "click btnLan", "wait 2.2", "click btnHelp");
+        Start();
+        Assert.Equal("开始", Find("btnStart").text);
+        Run("click btnLan", "wait 2.2", "click btnHelp");
         Assert.Equal("_en", PlayerPrefs.GetString("lan"));
         Assert.StartsWith("Move", Find("帮助窗口/n1").text);
     }
@@ -224,6 +226,10 @@ public class JobTests : GameTest
             "[ad] banner Banner at bottom centre", "[ad] banner MediumRectangle at bottom centre", "[ad] banners removed",
             "[ad] interstitial YOUR_ADMOB_INTERSTITIAL_ID", "[ad] rewarded video YOUR_ADMOB_REWARDED_VIDEO_ID",
         }, Array.FindAll(Output.Split(Environment.NewLine), l => l.StartsWith("[ad]")));
+        admob.Admob.Instance().ClosesVideoEarly = true;
+        Admanager.Instance.ShowVideoAd(ok => results.Add("video closed early " + ok));
+        Run("wait 0.1");
+        Assert.Equal("video closed early False", results.Last());
     }
 
     [Fact]
@@ -292,6 +298,13 @@ public class JobTests : GameTest
         Program.Wait(0.15f);
         Assert.Null(music.clip);
         Assert.Equal(0f, music.volume);
+        SoundManager.PlayBackGroundMusic("Sound/btn");
+        SoundManager.StopBackGroundMusic();
+        Program.Wait(0.1f);
+        SoundManager.PlayBackGroundMusic("Sound/land");
+        Program.Wait(0.15f);
+        Assert.Equal("land", music.clip.name);
+        Assert.Equal(1f, music.volume);
         ClearOutput();
         SoundManager.SoundEnable = false;
         SoundManager.MusicEnable = false;

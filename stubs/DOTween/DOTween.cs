@@ -65,6 +65,11 @@ namespace DG.Tweening
             get { return _onComplete; }
         }
 
+        internal AudioSource Target
+        {
+            get { return _target; }
+        }
+
         // True when the tween is over. A destroyed target ends it without completing.
         internal bool Advance(float deltaTime, out bool completed)
         {
@@ -115,6 +120,12 @@ namespace DG.Tweening
             var tween = new Tweener(target, endValue, duration);
             DOTween.Runner().Tweens.Add(tween);
             return tween;
+        }
+
+        /// <summary>Ends the target's tweens without completing them; returns how many there were.</summary>
+        public static int DOKill(this AudioSource target)
+        {
+            return DOTween.Runner().Tweens.RemoveAll(t => t.Target == target);
         }
     }
 }

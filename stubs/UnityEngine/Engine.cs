@@ -272,7 +272,7 @@ namespace UnityEngine
             coroutine.waiters.Clear();
         }
 
-        static void Stop(Coroutine coroutine)
+        internal static void Stop(Coroutine coroutine)
         {
             coroutine.done = true;
             _coroutines.Remove(coroutine);

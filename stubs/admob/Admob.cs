@@ -9,6 +9,7 @@ namespace admob
     public static class AdmobEvent
     {
         public const string onAdClosed = "onAdClosed";
+        public const string onRewarded = "onRewarded";
     }
 
     public class AdSize
@@ -43,6 +44,8 @@ namespace admob
         private string _rewardedVideoId;
         private bool _interstitialReady;
         private bool _rewardedVideoReady;
+        // Set by a test: the player closes the videos shown from then on before their end, so they give no reward.
+        internal bool ClosesVideoEarly;
         // A close waits in Queued, moves to Due at the next runner frame and is raised on the one after.
         internal List<AdmobEventHandler> Queued = new List<AdmobEventHandler>();
         internal List<AdmobEventHandler> Due = new List<AdmobEventHandler>();
@@ -104,7 +107,15 @@ namespace admob
             }
             _rewardedVideoReady = false;
             System.Console.WriteLine("[ad] rewarded video " + _rewardedVideoId);
-            Queued.Add((e, m) => Raise(rewardedVideoEventHandler, e, m));
+            bool watched = !ClosesVideoEarly;
+            Queued.Add((e, m) =>
+            {
+                if (watched)
+                {
+                    Raise(rewardedVideoEventHandler, AdmobEvent.onRewarded, "");
+                }
+                Raise(rewardedVideoEventHandler, e, m);
+            });
         }
 
         public void showBannerRelative(AdSize size, int position, int marginY, string instanceName)
