@@ -340,18 +340,18 @@ public class Admanager : MonoBehaviour
     /// <summary>
     /// 请求充值
     /// <param name="orderID">充值订单id</param>
-    /// <param name="monye">充值金额</param>
-    /// <param name="diamon">充值钻石</param>  
+    /// <param name="money">充值金额</param>
+    /// <param name="diamond">充值钻石</param>  
     /// </summary>
-    static public void OnChargeRequest(string orderID, double monye, int diamon)
+    static public void OnChargeRequest(string orderID, double money, int diamond)
     {
         Dictionary<string, string> infoChargeRequest = new Dictionary<string, string>();
         infoChargeRequest["Order_Id"] = orderID;
         infoChargeRequest["Product_Name"] = "coin charge";
-        infoChargeRequest["Currency_Amount"] = monye.ToString();
+        infoChargeRequest["Currency_Amount"] = money.ToString();
         infoChargeRequest["Currency_Type"] = "CNY";
         infoChargeRequest["Payment_Type"] = "1";
-        infoChargeRequest["Virtual_Currency_Amount"] = diamon.ToString();      //充值获得的虚拟币数量
+        infoChargeRequest["Virtual_Currency_Amount"] = diamond.ToString();      //充值获得的虚拟币数量
         AnySDKParam param = new AnySDKParam(infoChargeRequest);
         AnySDKAnalytics.getInstance().callFuncWithParam("onChargeRequest", param);
     }

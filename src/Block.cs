@@ -38,16 +38,16 @@ public class Block
         //出生一半在屏幕以上，一半在屏幕以下
         for (int i = Size - 1; i >= 0; i--) {//遍历矩阵第[i]行，整行都没有方块时向下移一行
             // Set to false as soon as row i holds a cell, which ends the walk.
-            bool hasBlock = true;
+            bool isEmpty = true;
             for (int j = 0; j < Size; j++)
             {
                 if (BlockMatrix [i, j])
                 {
-                    hasBlock = false;
+                    isEmpty = false;
                     break;
                 }
             }
-            if (!hasBlock)
+            if (!isEmpty)
                 break;
             FieldPosY++;
         }
@@ -64,7 +64,7 @@ public class Block
         BlockUI.visible = true;
 
         //每一次下降都有一个自由落体，拿到这个block的自由落体初始速度
-        FallSpeed = Manager.manager.GetNomalFallSpeed ();
+        FallSpeed = Manager.manager.GetNormalFallSpeed ();
 
         //试降到底部位置所有色块影子显示
         Manager.manager.MoveShadows (this);

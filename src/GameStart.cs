@@ -8,11 +8,11 @@ public class GameStart :MonoBehaviour{
     GComponent _window;
     public static GameStart Instance;
     AudioSource _audioSource;
-    private string _languagePost;
+    private string _languageSuffix;
     private bool _soundEnabled;
     public static string RecordPrefix = "recordbt_";
     public Dictionary<string, Player> RankOfPlayers= new Dictionary<string, Player>();
-    int _specialForteen = 1000;
+    int _specialFourteen = 1000;
     int _specialWave = 2000;
     int _specialDark = 3000;
     int _specialTower = 5000;
@@ -35,11 +35,11 @@ public class GameStart :MonoBehaviour{
         // The UI is laid out for a 1080x1920 design size and scaled to the actual screen.
         GRoot.inst.SetContentScaleFactor(1080, 1920);
         UIPackage.AddPackage("UI/Main");
-        var logon = UIPackage.CreateObject("Main", "logo").asCom;
-        var image = logon.GetChild("n13").asImage;
+        var logo = UIPackage.CreateObject("Main", "logo").asCom;
+        var image = logo.GetChild("n13").asImage;
         image.alpha = 0;
-        GRoot.inst.AddChild(logon);
-        Tools.SetComponentFullScreen(logon);
+        GRoot.inst.AddChild(logo);
+        Tools.SetComponentFullScreen(logo);
 
         float alpha = 0;
         // The alpha rises by the frame time, so the fade-in takes about one second of real time.
@@ -69,7 +69,7 @@ public class GameStart :MonoBehaviour{
 
         _window.GetChild("btnLan").onClick.Add(() =>
         {
-            if (_languagePost == "_zh")
+            if (_languageSuffix == "_zh")
             {
                 LoadLanguage("_en");
             }
@@ -102,7 +102,7 @@ public class GameStart :MonoBehaviour{
             yield return 1;
         }
 
-        logon.Dispose();
+        logo.Dispose();
 
 
         // On the first launch the help window opens once. The flag is stored before the window
@@ -119,7 +119,7 @@ public class GameStart :MonoBehaviour{
         // Only the normal-mode best score controls the lock icon. The lock shows while that score
         // is below the first threshold of 1000.
         Player player = RankOfPlayers[RecordPrefix + GameType.Nomal];
-        if (player.Score < _specialForteen)
+        if (player.Score < _specialFourteen)
         {
             _window.GetChild("btnSpecial").asCom.GetChild("n4").visible = true;
         }
@@ -129,46 +129,46 @@ public class GameStart :MonoBehaviour{
         }
     }
 
-    void LoadLanguage(string languagePost = "")
+    void LoadLanguage(string languageSuffix = "")
     {
         bool reload = false;
         // An empty argument means startup: take the saved language, or the system language the
         // first time. Startup always reloads the strings, even when the value is unchanged.
-        if (string.IsNullOrEmpty(languagePost))
+        if (string.IsNullOrEmpty(languageSuffix))
         {
-            _languagePost = PlayerPrefs.GetString("lan");
-            if (string.IsNullOrEmpty(_languagePost))
+            _languageSuffix = PlayerPrefs.GetString("lan");
+            if (string.IsNullOrEmpty(_languageSuffix))
             {
                 //第一次进入游戏，获取系统语言
                 if (Application.systemLanguage == SystemLanguage.Chinese || Application.systemLanguage == SystemLanguage.ChineseTraditional || Application.systemLanguage == SystemLanguage.ChineseSimplified)
                 {
-                    _languagePost = "_zh";
+                    _languageSuffix = "_zh";
                 }
                 else
                 {
-                    _languagePost = "_en";
+                    _languageSuffix = "_en";
                 }
             }
             reload = true;
         }
-        else if (_languagePost != languagePost)
+        else if (_languageSuffix != languageSuffix)
         {
-            _languagePost = languagePost;
+            _languageSuffix = languageSuffix;
             reload = true;
         }
         if (reload)
         {
-            PlayerPrefs.SetString("lan", _languagePost);
+            PlayerPrefs.SetString("lan", _languageSuffix);
             // Loads strings from a resource named "Text/UI" plus the suffix, for example
             // Text/UI_zh. The strings source must be set before UI objects that use those strings
             // are created, so the startup call creates the menu only after it.
-            var xml = new FairyGUI.Utils.XML(Resources.Load<TextAsset>("Text/UI" + _languagePost).text);
+            var xml = new FairyGUI.Utils.XML(Resources.Load<TextAsset>("Text/UI" + _languageSuffix).text);
             UIPackage.SetStringsSource(xml);
             if (_window == null)
             {
                 _window = UIPackage.CreateObject("Main", "主界面").asCom;
             }
-            if (_languagePost == "_zh")
+            if (_languageSuffix == "_zh")
             {
                 // Controller index 1 marks Chinese and index 0 marks English on the language
                 // button.
@@ -179,7 +179,7 @@ public class GameStart :MonoBehaviour{
                 _window.GetChild("btnLan").asCom.GetController("c1").SetSelectedIndex(0);
             }
         }
-        if (!string.IsNullOrEmpty(languagePost))
+        if (!string.IsNullOrEmpty(languageSuffix))
         {
             // Only an explicit language switch gets here. It clears every root child and every
             // package, then reloads the scene, so the whole UI is rebuilt with the new strings
@@ -246,15 +246,15 @@ public class GameStart :MonoBehaviour{
     void OnSpecial(EventContext context)
     {
         Player player = RankOfPlayers[RecordPrefix + GameType.Nomal];
-        if (player.Score < _specialForteen)
+        if (player.Score < _specialFourteen)
         {
-            ShowTip(_specialForteen);
+            ShowTip(_specialFourteen);
             return;
         }
         // The first mode is always open here, because the early return already handled scores
         // below its threshold. The other modes compare the same normal-mode score against 2000,
         // 3000 and 5000.
-        bool forteenOk = true;
+        bool fourteenOk = true;
         // These flags are read once when the window opens. The click handlers below use these
         // captured values.
         bool waveOk = RankOfPlayers[RecordPrefix + GameType.Nomal].Score >= _specialWave;
@@ -264,7 +264,7 @@ public class GameStart :MonoBehaviour{
         // starting a mode disposes the window without showing the banner.
         Admanager.Instance.HideBannerAD(1);
         var specialWindow = UIPackage.CreateObject("Main", "特殊窗口").asCom;
-        if (forteenOk)
+        if (fourteenOk)
         {
             specialWindow.GetChild("btnForteen").asCom.GetChild("n6").visible = false;
         }
@@ -286,14 +286,14 @@ public class GameStart :MonoBehaviour{
         });
         specialWindow.GetChild("btnForteen").onClick.Add(() =>
         {
-            if(forteenOk)
+            if(fourteenOk)
             {
                 specialWindow.Dispose();
                 StartGame(GameType.FourteenBlock);
             }
             else
             {
-                ShowTip(_specialForteen);
+                ShowTip(_specialFourteen);
             }
         });
         specialWindow.GetChild("btnWave").onClick.Add(() =>
@@ -365,15 +365,15 @@ public class GameStart :MonoBehaviour{
 
     void GetRanks()
     {
-        var recoerd = RecordPrefix;
+        var record = RecordPrefix;
         // All five modes get an entry before the saved data is read. Other methods index this
         // dictionary directly and depend on these keys. Calling this twice would throw on the
         // duplicate keys.
-        RankOfPlayers.Add(recoerd + GameType.Dark, new Player());
-        RankOfPlayers.Add(recoerd + GameType.TwoTower, new Player());
-        RankOfPlayers.Add(recoerd + GameType.FourteenBlock, new Player());
-        RankOfPlayers.Add(recoerd + GameType.Nomal, new Player());
-        RankOfPlayers.Add(recoerd + GameType.Wave, new Player());
+        RankOfPlayers.Add(record + GameType.Dark, new Player());
+        RankOfPlayers.Add(record + GameType.TwoTower, new Player());
+        RankOfPlayers.Add(record + GameType.FourteenBlock, new Player());
+        RankOfPlayers.Add(record + GameType.Nomal, new Player());
+        RankOfPlayers.Add(record + GameType.Wave, new Player());
         foreach (var item in RankOfPlayers.Keys)
         {
             if (PlayerPrefs.HasKey(item))
@@ -395,14 +395,14 @@ public class GameStart :MonoBehaviour{
 
     void OnMoreGame(EventContext context)
     {
-        var homeShowWindow = UIPackage.CreateObject("Main", "询问跳转窗口").asCom;
-        Tools.SetComponentFullScreen(homeShowWindow);
-        GRoot.inst.AddChild(homeShowWindow);
-        homeShowWindow.GetChild("btnClose").onClick.Add(() =>
+        var moreGameWindow = UIPackage.CreateObject("Main", "询问跳转窗口").asCom;
+        Tools.SetComponentFullScreen(moreGameWindow);
+        GRoot.inst.AddChild(moreGameWindow);
+        moreGameWindow.GetChild("btnClose").onClick.Add(() =>
         {
-            homeShowWindow.Dispose();
+            moreGameWindow.Dispose();
         });
-        homeShowWindow.GetChild("n6").onClick.Add(() =>
+        moreGameWindow.GetChild("n6").onClick.Add(() =>
         {
             // Opens a store page that matches the distribution channel. If no channel matches, the
             // window simply closes.
@@ -418,7 +418,7 @@ public class GameStart :MonoBehaviour{
             {
                 Application.OpenURL("https://itunes.apple.com/cn/developer/example-studio/id000000000");
             }
-            homeShowWindow.Dispose();
+            moreGameWindow.Dispose();
 
         });
     }
@@ -427,12 +427,12 @@ public class GameStart :MonoBehaviour{
     {
         var rankWindow = UIPackage.CreateObject("Main", "排名窗口").asCom;
         Tools.SetComponentFullScreen(rankWindow);
-        foreach (var recoerd in RankOfPlayers.Keys)
+        foreach (var key in RankOfPlayers.Keys)
         {
-            var player = RankOfPlayers[recoerd];
+            var player = RankOfPlayers[key];
             // Each rank row in the window must be named exactly like its record key, for example
             // "recordbt_" followed by the mode name.
-            var item = rankWindow.GetChild(recoerd).asCom;
+            var item = rankWindow.GetChild(key).asCom;
             item.GetChild("name").text = player.Name;
             item.GetChild("score").text = player.Score.ToString();
         }

@@ -47,7 +47,7 @@ public class Manager : MonoBehaviour
     private Block currentBlock;
     public bool IsFirst = true;
     private List<GObject> _shadows = new List<GObject>();
-    private string _blackBockUrl = "ui://wajmlelfpodv24";
+    private string _blackBlockUrl = "ui://wajmlelfpodv24";
 
     public GObjectPool Pool { get; set; }
     public bool Pause { get; set; }
@@ -71,7 +71,7 @@ public class Manager : MonoBehaviour
         {
             _score = value;
             // Level starts at 1 and goes up one every 500 points, so 500 points give level 2 and
-            // GetNomalFallSpeed 150 + (2 - 1) * 25 = 175.
+            // GetNormalFallSpeed 150 + (2 - 1) * 25 = 175.
             grade = value / 500 + 1;
             txtMyScore.text = value.ToString();
             txtLevel.text = grade.ToString();
@@ -99,7 +99,7 @@ public class Manager : MonoBehaviour
         txtLevel = UI.GetChild("txtLevel");
         txtInfo = UI.GetChild("title");
         var btnLeft = UI.GetChild("btnLeft");
-        btnLeft.onTouchBegin.Add(BtnLeftCLick);
+        btnLeft.onTouchBegin.Add(BtnLeftClick);
         LongPressGesture.TRIGGER = 0.15f;
         LongPressGesture.INTERVAL = 0.2f;
         _leftPressGesture = new LongPressGesture(btnLeft);
@@ -210,7 +210,7 @@ public class Manager : MonoBehaviour
         currentBlock?.MoveHorizontal(1);
     }
 
-    private void BtnLeftCLick(EventContext context)
+    private void BtnLeftClick(EventContext context)
     {
         currentBlock?.MoveHorizontal(-1);
     }
@@ -288,7 +288,7 @@ public class Manager : MonoBehaviour
         Pause = !focus;
     }
 
-    public float GetNomalFallSpeed()
+    public float GetNormalFallSpeed()
     {
         return manager.BlockNormalFallSpeed + (manager.grade - 1) * 25;
     }
@@ -300,7 +300,7 @@ public class Manager : MonoBehaviour
             return;
         }
 
-        currentBlock.FallSpeed = GetNomalFallSpeed();
+        currentBlock.FallSpeed = GetNormalFallSpeed();
     }
 
     /// <summary>
@@ -672,7 +672,7 @@ public class Manager : MonoBehaviour
             int y = FieldHeight - 1;
            
             brick.xy = new Vector2(i * BrickSize, y * BrickSize);
-            brick.icon = _blackBockUrl;
+            brick.icon = _blackBlockUrl;
             BrickContainer.AddChild(brick);
             // Cell value 8 marks an added block. It sits above the piece type values used by the
             // pieces in _blocks, so the `same` bonus only pairs it with other added cells.
@@ -773,7 +773,7 @@ public class Manager : MonoBehaviour
                     brick.visible = true;
                     brick.alpha = 1;
                     brick.xy = new Vector2(fieldX * BrickSize, fieldY * BrickSize);
-                    brick.icon = _blackBockUrl;
+                    brick.icon = _blackBlockUrl;
                     BrickContainer.AddChild(brick);
                     _fields[fieldX, fieldY] = 8;
                 }
@@ -946,13 +946,13 @@ public class Manager : MonoBehaviour
                 }
                 else
                 {
-                    var noAdWindo = UIPackage.CreateObject("Main", "无广告提示窗口").asCom;
-                    Tools.SetComponentFullScreen(noAdWindo);
+                    var noAdWindow = UIPackage.CreateObject("Main", "无广告提示窗口").asCom;
+                    Tools.SetComponentFullScreen(noAdWindow);
                     adWindow.Dispose();
-                    GRoot.inst.AddChild(noAdWindo);
-                    noAdWindo.GetChild("n4").onClick.Add(() =>
+                    GRoot.inst.AddChild(noAdWindow);
+                    noAdWindow.GetChild("n4").onClick.Add(() =>
                     {
-                        noAdWindo.Dispose();
+                        noAdWindow.Dispose();
                         ShowScoreWindow();
                     });
                 }

@@ -139,19 +139,19 @@ public class SoundManager
         }
     }
 
-    private static void Play(AudioClip clip, bool loop, float volume, AudioSource audioS)
+    private static void Play(AudioClip clip, bool loop, float volume, AudioSource audioSource)
     {
-        audioS.clip = clip;
-        audioS.loop = loop;
-        audioS.volume = volume;
-        audioS.Play();
+        audioSource.clip = clip;
+        audioSource.loop = loop;
+        audioSource.volume = volume;
+        audioSource.Play();
     }
 
 
 
-    public static void PlayBackGroundMusic(string bundleName)
+    public static void PlayBackGroundMusic(string path)
     {
-        var clip = Resources.Load<AudioClip>(bundleName);
+        var clip = Resources.Load<AudioClip>(path);
         PlaySound(clip);
     }
 

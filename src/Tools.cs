@@ -30,7 +30,7 @@ public static class Tools
     /// <summary>
     /// 格式化时间
     /// </summary>
-    public static string FormartTime(int seconds)
+    public static string FormatTime(int seconds)
     {
         string returnValue;
         if (seconds < 0)
@@ -46,8 +46,8 @@ public static class Tools
             int minute = (seconds % 3600) / 60;
             string minuteStr = minute < 10 ? "0" + minute.ToString() : minute.ToString();
 
-            var seconds3 = (seconds % 3600) % 60;
-            var secondStr = seconds3 < 10 ? "0" + seconds3.ToString() : seconds3.ToString();
+            var second = (seconds % 3600) % 60;
+            var secondStr = second < 10 ? "0" + second.ToString() : second.ToString();
 
             returnValue = hourStr + ":" + minuteStr + ":" + secondStr;
         }

@@ -84,7 +84,7 @@ public class RuleTests : GameTest
     {
         PausedGame();
         Assert.Equal(1, M.grade);
-        Assert.Equal(150f, M.GetNomalFallSpeed());
+        Assert.Equal(150f, M.GetNormalFallSpeed());
         for (int i = 1; i <= 10; i++)
         {
             ClearTwoRows(18);
@@ -95,7 +95,7 @@ public class RuleTests : GameTest
         }
         Assert.Equal("1100", Find("txtScore").text);
         Assert.Equal("3", Find("txtLevel").text);
-        Assert.Equal(200f, M.GetNomalFallSpeed());
+        Assert.Equal(200f, M.GetNormalFallSpeed());
         Assert.Equal(200f, Private<Block>("currentBlock").FallSpeed);
     }
 
@@ -314,10 +314,10 @@ public class RuleTests : GameTest
     [Fact]
     public void ToolsFormatTimeAndSplitLines()
     {
-        Assert.Equal("00:00:00", Tools.FormartTime(-5));
-        Assert.Equal("00:00:09", Tools.FormartTime(9));
-        Assert.Equal("01:01:01", Tools.FormartTime(3661));
-        Assert.Equal("12:34:56", Tools.FormartTime(45296));
+        Assert.Equal("00:00:00", Tools.FormatTime(-5));
+        Assert.Equal("00:00:09", Tools.FormatTime(9));
+        Assert.Equal("01:01:01", Tools.FormatTime(3661));
+        Assert.Equal("12:34:56", Tools.FormatTime(45296));
         Assert.Equal(new[] { "a", "b", "c" }, Tools.SplitTextWithLines("a\r\nb\n\n\r\nc\n"));
     }
 
