@@ -287,7 +287,7 @@ public class Admanager : MonoBehaviour
     /// </summary>
     static public void SubmitLoginGameRole()
     {
-        if (anysdk.AnySDKUser.getInstance().isFunctionSupported("submitLoginGameRole") == true)
+        if (anysdk.AnySDKUser.getInstance().isFunctionSupported("submitLoginGameRole"))
         {
             Dictionary<string, string> submitInfo = new Dictionary<string, string>();
             submitInfo["dataType"] = "1";

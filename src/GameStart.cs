@@ -365,15 +365,14 @@ public class GameStart :MonoBehaviour{
 
     void GetRanks()
     {
-        var record = RecordPrefix;
         // All five modes get an entry before the saved data is read. Other methods index this
         // dictionary directly and depend on these keys. Calling this twice would throw on the
         // duplicate keys.
-        RankOfPlayers.Add(record + GameType.Dark, new Player());
-        RankOfPlayers.Add(record + GameType.TwoTower, new Player());
-        RankOfPlayers.Add(record + GameType.FourteenBlock, new Player());
-        RankOfPlayers.Add(record + GameType.Nomal, new Player());
-        RankOfPlayers.Add(record + GameType.Wave, new Player());
+        RankOfPlayers.Add(RecordPrefix + GameType.Dark, new Player());
+        RankOfPlayers.Add(RecordPrefix + GameType.TwoTower, new Player());
+        RankOfPlayers.Add(RecordPrefix + GameType.FourteenBlock, new Player());
+        RankOfPlayers.Add(RecordPrefix + GameType.Nomal, new Player());
+        RankOfPlayers.Add(RecordPrefix + GameType.Wave, new Player());
         foreach (var item in RankOfPlayers.Keys)
         {
             if (PlayerPrefs.HasKey(item))

@@ -995,7 +995,6 @@ public class Manager : MonoBehaviour
         {
             c1.SetSelectedIndex(0);
             scoreWindow.GetChild("title3").text = Score.ToString();
-            var node = scoreWindow.GetChild("n19").asCom;
             var record = GameStart.Instance.RankOfPlayers[GameStart.RecordPrefix + GameType];
             scoreWindow.GetChild("n19").asCom.GetChild("name").text = record.Name;
             scoreWindow.GetChild("n19").asCom.GetChild("score").text = record.Score.ToString();

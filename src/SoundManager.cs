@@ -16,8 +16,7 @@ public class SoundManager
     public static void Init()
     {
         // Only the presence of "music" decides first run, and then both keys are written as on.
-        var playerPref = PlayerPrefs.HasKey("music");
-        if (!playerPref)
+        if (!PlayerPrefs.HasKey("music"))
         {
             PlayerPrefs.SetInt("music", 1);
             PlayerPrefs.SetInt("sound", 1);
@@ -26,8 +25,7 @@ public class SoundManager
         else
         {
             _musicEnable = PlayerPrefs.GetInt("music") == 1;
-            var result = PlayerPrefs.GetInt("sound") == 1;
-            if (!result)
+            if (PlayerPrefs.GetInt("sound") != 1)
             {
                 Stage.inst.DisableSound();
             }

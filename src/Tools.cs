@@ -35,7 +35,7 @@ public static class Tools
         string returnValue;
         if (seconds < 0)
         {
-            returnValue = string.Format("00:00:00");
+            returnValue = "00:00:00";
 
         }
         else
@@ -135,8 +135,7 @@ public static class Tools
     public static void CreateFinger(GObject target, bool needAnyWhereClick = true)
     {
         GObject finger = UIPackage.CreateObject("Main", "fingerslide");
-        Vector2 temp = target.TransformPoint(Vector2.zero, GRoot.inst);
-        finger.xy = temp + target.size / 2f - finger.size / 2f;
+        finger.xy = target.TransformPoint(Vector2.zero, GRoot.inst) + target.size / 2f - finger.size / 2f;
         GRoot.inst.AddChild(finger);
         finger.touchable = false;
         EventCallback0 click = null;
